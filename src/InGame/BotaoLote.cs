@@ -404,7 +404,7 @@ namespace DorbeNo.InGame
                 return "";
             }
 
-            return r.Tipo == Resultado.Situacao.Ok ? "✓ " + r.Mensagem : r.Mensagem;
+            return r.Tipo == TipoResultado.Ok ? "✓ " + r.Mensagem : r.Mensagem;
         }
 
         private static string Tamanho(long bytes)

@@ -18,7 +18,7 @@ namespace DorbeNo.InGame;
 internal static class Organizacao
 {
     /// <summary>Endpoint único e público do site.</summary>
-    private const string ClubsLiteUrl = "https://api.dorbeno.example/clubs-lite";
+    private static string ClubsLiteUrl => Instalador.Site + "clubs-lite";
 
     /// <summary>Por quanto tempo o cache em disco vale antes de baixar a lista de novo.</summary>
     private static readonly TimeSpan ValidadeCache = TimeSpan.FromDays(7);

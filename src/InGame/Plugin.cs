@@ -341,7 +341,7 @@ public class BotaoClube : MonoBehaviour
         // the label picks up in Update.
         Resultado r = await Instalador.InstalarClubeAsync(id, formato, m => _mensagem = m);
         // Sucesso ganha um ✓ na frente.
-        string final = r.Tipo == Resultado.TipoDeResultado.Sucesso ? "✓ " + r.Mensagem : r.Mensagem;
+        string final = r.Tipo == TipoResultado.Ok ? "✓ " + r.Mensagem : r.Mensagem;
 
         // The reload is requested only when at least one kit was written; otherwise the button is
         // freed at once.

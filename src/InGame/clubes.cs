@@ -450,6 +450,33 @@ internal static unsafe class ChamadaNativa
         }
     }
 
+    /// <summary>Grava o valor no caminho da arvore nativa e devolve a chave do no.</summary>
+    public static ulong Set(Bindings dados, string caminho, TypedValue valor)
+    {
+        var nomePtr = Marshal.StringToHGlobalUni(caminho);
+        try
+        {
+            // O mesmo ReadOnlySpan<char> montado a mao do Bind.
+            var nome = stackalloc byte[16];
+            *(IntPtr*)nome = nomePtr;
+            *(int*)(nome + 2 * sizeof(int)) = caminho.Length;
+
+            // Os dois flags ficam no valor padrao.
+            var flagsNo = default(NodeFlags);
+            var flagsSet = default(SetFlags);
+            var args = stackalloc void*[4];
+            args[0] = nome;
+            args[1] = (void*)Il2CppInterop.Runtime.IL2CPP.Il2CppObjectBaseToPtrNotNull(valor);
+            args[2] = &flagsNo;
+            args[3] = &flagsSet;
+            return Chamar(MetodoSet, dados, args);
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(nomePtr);
+        }
+    }
+
     /// <summary>Libera as referencias mantidas vivas apos a coleta concluir.</summary>
     public static void Soltar() => Vivos.Clear();
 
