@@ -96,7 +96,7 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        private Color[] _pixels;
+        private Color[] _pixels = Array.Empty<Color>();
 
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) => Redimensionar(width, height);
 
