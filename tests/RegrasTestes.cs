@@ -42,7 +42,7 @@ public class RegrasTestes
 
     [Theory]
     [InlineData("9.9.9", "zz", null, null, "sha256 invalido")]
-    [InlineData("9.9.9", null, "http://127.0.0.2:9/DorbeNo.zip", null, "endereco inesperado")]
+    [InlineData("9.9.9", null, "http://127.0.0.1:9/outro/DorbeNo.zip", null, "endereco inesperado")]
     [InlineData("9.9.9", null, null, 0L, "tamanho inesperado")]
     [InlineData("1.0.1", null, null, null, null)]
     public async Task AtualizacaoIgnorada(string versao, string? sha, string? url, long? tamanho, string? motivo)
