@@ -57,7 +57,7 @@ namespace SI.Bindable
         public IReadOnlyNode RootNode => _raiz;
 
         /// <summary>Sets the value at a dotted path, creating its nodes.</summary>
-        public Key Set(string caminho, TypedValue valor, NodeFlags flags = NodeFlags.None, SetFlags setFlags = SetFlags.None)
+        public Key Set(string caminho, TypedValue valor, NodeFlags flags, SetFlags setFlags)
         {
             No no = _raiz;
             foreach (string nome in caminho.Split('.'))

@@ -102,8 +102,6 @@ namespace UnityEngine
 
         public void SetPixel(int x, int y, Color cor) => _pixels[y * width + x] = cor;
 
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
-
         /// <summary>Here the pixels are already where they are read from.</summary>
         public void Apply() { }
 
