@@ -58,6 +58,29 @@ public class RegrasTestes
         Assert.Equal(motivo == null ? null : $"[Warning:FM Kits Hub] atualizacao {versao} ignorada: {motivo}", linha);
     }
 
+    [Fact]
+    public void AtualizacaoQueFalhaNaTrocaTiraADllNova()
+    {
+        string nova = Path.Combine(Instalador.PastaPrograma, "DorbeNo.Nova.dll"), ocupada = Path.Combine(Instalador.PastaPrograma, "DorbeNo.Ocupada.dll");
+        Directory.CreateDirectory(ocupada);
+        using var memoria = new MemoryStream();
+        using (var zip = new ZipArchive(memoria, ZipArchiveMode.Create, true))
+            foreach (string nome in new[] { nova, ocupada })
+                using (var dll = zip.CreateEntry("DorbeNo/" + Path.GetFileName(nome)).Open())
+                    dll.Write("nova"u8);
+        try
+        {
+            var erro = Assert.Throws<TargetInvocationException>(() => typeof(Atualizador).GetMethod("Instalar", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [memoria.ToArray()]));
+            Assert.IsAssignableFrom<IOException>(erro.InnerException);
+            Assert.False(File.Exists(nova));
+        }
+        finally
+        {
+            File.Delete(nova);
+            Directory.Delete(ocupada);
+        }
+    }
+
     /// <summary>A zip with the plug-in's DLL on the update site, and its latest.json signed by no trusted key.</summary>
     private static void Publicar(Cenario cenario, string versao, string? sha = null, string? url = null, long? tamanho = null)
     {

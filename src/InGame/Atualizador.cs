@@ -287,6 +287,11 @@ namespace DorbeNo.InGame
 
                             File.Move(destino + ".old", destino);
                         }
+                        else if (File.Exists(destino))
+                        {
+                            // DLL que não existia antes: sai junto com as outras
+                            File.Move(destino, destino + ".new", overwrite: true);
+                        }
                     }
                     catch
                     {
