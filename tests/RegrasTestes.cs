@@ -63,14 +63,9 @@ public class RegrasTestes
     {
         string nova = Path.Combine(Instalador.PastaPrograma, "DorbeNo.Nova.dll"), ocupada = Path.Combine(Instalador.PastaPrograma, "DorbeNo.Ocupada.dll");
         Directory.CreateDirectory(ocupada);
-        using var memoria = new MemoryStream();
-        using (var zip = new ZipArchive(memoria, ZipArchiveMode.Create, true))
-            foreach (string nome in new[] { nova, ocupada })
-                using (var dll = zip.CreateEntry("DorbeNo/" + Path.GetFileName(nome)).Open())
-                    dll.Write("nova"u8);
         try
         {
-            var erro = Assert.Throws<TargetInvocationException>(() => typeof(Atualizador).GetMethod("Instalar", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [memoria.ToArray()]));
+            var erro = Assert.Throws<TargetInvocationException>(() => typeof(Atualizador).GetMethod("Instalar", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [Zip(nova, ocupada)]));
             Assert.IsAssignableFrom<IOException>(erro.InnerException);
             Assert.False(File.Exists(nova));
         }
@@ -84,11 +79,7 @@ public class RegrasTestes
     /// <summary>A zip with the plug-in's DLL on the update site, and its latest.json signed by no trusted key.</summary>
     private static void Publicar(Cenario cenario, string versao, string? sha = null, string? url = null, long? tamanho = null)
     {
-        using var memoria = new MemoryStream();
-        using (var zip = new ZipArchive(memoria, ZipArchiveMode.Create, true))
-        using (var dll = zip.CreateEntry("DorbeNo/DorbeNo.InGame.dll").Open())
-            dll.Write("nova"u8);
-        byte[] bytes = memoria.ToArray();
+        byte[] bytes = Zip("DorbeNo.InGame.dll");
         string pasta = Directory.CreateDirectory(Path.Combine(cenario.Dados, "plugin")).FullName;
         File.WriteAllBytes(Path.Combine(pasta, "DorbeNo.zip"), bytes);
         File.WriteAllText(Path.Combine(pasta, "latest.json"), System.Text.Json.JsonSerializer.Serialize(new
@@ -99,6 +90,17 @@ public class RegrasTestes
             tamanho_bytes = tamanho ?? bytes.Length,
             assinatura = Convert.ToBase64String(new byte[64]),
         }));
+    }
+
+    /// <summary>A zip with these DLLs in the plug-in's folder.</summary>
+    private static byte[] Zip(params string[] dlls)
+    {
+        using var memoria = new MemoryStream();
+        using (var zip = new ZipArchive(memoria, ZipArchiveMode.Create, true))
+            foreach (string nome in dlls)
+                using (var dll = zip.CreateEntry("DorbeNo/" + Path.GetFileName(nome)).Open())
+                    dll.Write("nova"u8);
+        return memoria.ToArray();
     }
 
     private static string Arquivos() => string.Join("\n", Directory.GetFiles(Instalador.PastaPrograma)
