@@ -58,7 +58,7 @@ namespace DorbeNo.InGame
         private static HttpClient CriarCliente()
         {
             var http = new HttpClient { Timeout = TimeSpan.FromMinutes(2) };
-            http.DefaultRequestHeaders.UserAgent.ParseAdd("DorbeNoPlugin/1.0.1");
+            http.DefaultRequestHeaders.UserAgent.ParseAdd("DorbeNoPlugin/" + Plugin.Versao);
             return http;
         }
 
@@ -108,7 +108,7 @@ namespace DorbeNo.InGame
             var info = JsonSerializer.Deserialize<Info>(txt);
             if (info == null
                 || !Version.TryParse(info.Versao, out var nova)
-                || !Version.TryParse("1.0.1", out var atual)
+                || !Version.TryParse(Plugin.Versao, out var atual)
                 || nova <= atual)
             {
                 return null;
