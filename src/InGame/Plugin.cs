@@ -266,10 +266,10 @@ public class BotaoClube : MonoBehaviour
         // O rótulo copia as classes do texto do "Acções".
         var texto = new Label(Textos.Atual.BaixarKits);
         texto.ClearClassList();
-        VisualElement? textoClube = Procurar(botaoAcoes, e => e.TryCast<TextElement>() != null);
-        if (textoClube != null)
+        VisualElement? textoAcoes = Procurar(botaoAcoes, e => e.TryCast<TextElement>() != null);
+        if (textoAcoes != null)
         {
-            foreach (string classe in Classes(textoClube))
+            foreach (string classe in Classes(textoAcoes))
             {
                 // Sem a margem direita do texto original.
                 if (!classe.StartsWith("margin-right"))
@@ -283,7 +283,7 @@ public class BotaoClube : MonoBehaviour
         // What gets inserted is the wrapper returned by Marca, not the bare button.
         VisualElement envolto = Marca.Aplicar(botao, texto);
 
-        botao.clicked += (Il2CppSystem.Action)new System.Action(Clicar);
+        botao.clicked += new System.Action(Clicar);
 
         int indice = container.hierarchy.IndexOf(botaoAcoes);
         // Inserting right after "Acções" keeps the button on the same row and in the same order.
