@@ -94,22 +94,22 @@ internal static class Marca
         // A non-null version means an update is ready, so its notice replaces "powered by" and the
         // link.
         string? versao = Atualizador.Instalada;
-        var funil = new Label(versao is null ? "powered by" : string.Format(Textos.Atual.AtualizacaoPronta, versao));
-        funil.pickingMode = PickingMode.Ignore;
-        EstiloPequeno(funil);
-        assinatura.Add(funil);
+        var legenda = new Label(versao is null ? "powered by" : string.Format(Textos.Atual.AtualizacaoPronta, versao));
+        legenda.pickingMode = PickingMode.Ignore;
+        EstiloPequeno(legenda);
+        assinatura.Add(legenda);
 
         // Quando o aviso de atualização aparece no lugar da assinatura, o link fica de fora.
         if (versao is null)
         {
-            var ponto = new Label("dorbeno.example") { name = "DorbeNoLink" };
-            ponto.tooltip = Site;
-            EstiloPequeno(ponto);
-            ponto.style.marginLeft = 2.5f;
-            ponto.RegisterCallback<PointerDownEvent>(AbrirSite);
-            ponto.RegisterCallback<PointerEnterEvent>(Realcar);
-            ponto.RegisterCallback<PointerLeaveEvent>(Apagar);
-            assinatura.Add(ponto);
+            var link = new Label("dorbeno.example") { name = "DorbeNoLink" };
+            link.tooltip = Site;
+            EstiloPequeno(link);
+            link.style.marginLeft = 2.5f;
+            link.RegisterCallback<PointerDownEvent>(AbrirSite);
+            link.RegisterCallback<PointerEnterEvent>(Realcar);
+            link.RegisterCallback<PointerLeaveEvent>(Apagar);
+            assinatura.Add(link);
         }
 
         textos.Add(assinatura);
@@ -156,14 +156,14 @@ internal static class Marca
     {
         // The handlers are only registered on the link label, so the target is expected to be that
         // label.
-        if (evento.target?.TryCast<Label>() is { } ponto)
-            ponto.style.color = new StyleColor(Amarelo);
+        if (evento.target?.TryCast<Label>() is { } link)
+            link.style.color = new StyleColor(Amarelo);
     }
 
     static void Apagar(PointerLeaveEvent evento)
     {
-        if (evento.target?.TryCast<Label>() is { } ponto)
-            ponto.style.color = new StyleColor(Cinza);
+        if (evento.target?.TryCast<Label>() is { } link)
+            link.style.color = new StyleColor(Cinza);
     }
 
     /// <summary>
