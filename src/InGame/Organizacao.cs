@@ -134,7 +134,7 @@ internal static class Organizacao
             string pais = indice >= 0 && indice < paises.Count ? paises[indice] : "";
             clubes[clube.Name] = new Clube
             {
-                PaisIngles = PaisesData.Lista.TryGetValue(pais, out (string, string) traducao) ? traducao.Item1 : pais,
+                PaisIngles = PaisesData.Lista.TryGetValue(pais, out var traducao) ? traducao.NomeIngles : pais,
                 Nome = dados[0].GetString() ?? "",
             };
         }
