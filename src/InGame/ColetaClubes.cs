@@ -207,7 +207,7 @@ internal sealed class ColetaClubes
         List<TypedValue> noTela = null;
         // This stays true while the kept list is missing or came from a womens path, so a later
         // non-womens match may still replace it.
-        var porTimes = true;
+        var substituivel = true;
 
         var pilha = new Stack<(IReadOnlyNode No, int Nivel)>();
         pilha.Push((_dados.RootNode, 0));
@@ -236,7 +236,7 @@ internal sealed class ColetaClubes
                         // The first match is kept, and it is replaced only by a non-womens match
                         // while the kept one is womens. For example, womens then normal gives
                         // normal, and normal then womens gives normal.
-                        if (noTela == null || (porTimes && !feminino)) { noTela = times; porTimes = feminino; }
+                        if (noTela == null || (substituivel && !feminino)) { noTela = times; substituivel = feminino; }
                     }
                 }
             }
